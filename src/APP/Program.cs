@@ -1,0 +1,14 @@
+namespace APP;
+
+internal static class Program
+{
+    /// <summary>
+    /// Windows Forms needs a single-threaded apartment on the UI thread.
+    /// </summary>
+    [STAThread]
+    private static void Main()
+    {
+        ApplicationConfiguration.Initialize();
+        Application.Run(new Main());
+    }
+}
