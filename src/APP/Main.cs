@@ -126,7 +126,7 @@ public class Main : Form
         }
     }
 
-    private static void ShowError(string text)
+    internal static void ShowError(string text)
     {
         MessageBox.Show(text, "FEHLER", MessageBoxButtons.OK, MessageBoxIcon.Error);
     }

@@ -39,7 +39,7 @@ namespace APP
             var auth = new Auth() { Username = nameBox.Text, Secret = secretBox.Text };
             if (string.IsNullOrWhiteSpace(auth.Username) || string.IsNullOrWhiteSpace(auth.Secret))
             {
-                ShowError("Name und Secret dürfen nicht leer sein");
+                Main.ShowError("Name und Secret dürfen nicht leer sein");
                 return;
             }
 
@@ -47,7 +47,7 @@ namespace APP
             if (known ? !await BackendComms.Auth(auth.Username, auth.Secret)
                     : !await BackendComms.Register(auth.Username, auth.Secret))
             {
-                ShowError(known ? "Falsches Secret" : "Fehler beim Registrieren");
+                Main.ShowError(known ? "Falsches Secret" : "Fehler beim Registrieren");
                 return;
             }
 
@@ -60,11 +60,6 @@ namespace APP
         private void cancelButton_Click(object? sender, EventArgs e)
         {
             Close();
-        }
-
-        private static void ShowError(string text)
-        {
-            MessageBox.Show(text, "FEHLER", MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
 
         protected override void Dispose(bool disposing)
