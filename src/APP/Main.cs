@@ -87,9 +87,9 @@ public class Main : Form
             foreach (Anime anime in _seasonAnime)
             {
                 // Covers download one after another, and each item appears only once its image has
-                // arrived.
+                // arrived; a cover that fails to download is left blank.
                 Bitmap? banana = await WebBoy.DownloadImage(anime.ImageLarge);
-                _imageListSeason.Images.Add(banana!);
+                _imageListSeason.Images.Add(banana ?? new Bitmap(1, 1));
                 listViewSeason.Items.Add(new ListViewItem()
                 {
                     Text = anime.Title,
