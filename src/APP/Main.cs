@@ -88,8 +88,8 @@ public class Main : Form
             {
                 // Covers download one after another, and each item appears only once its image has
                 // arrived; a cover that fails to download is left blank.
-                Bitmap? banana = await WebBoy.DownloadImage(anime.ImageLarge);
-                _imageListSeason.Images.Add(banana ?? new Bitmap(1, 1));
+                Bitmap? cover = await WebBoy.DownloadImage(anime.ImageLarge);
+                _imageListSeason.Images.Add(cover ?? new Bitmap(1, 1));
                 listViewSeason.Items.Add(new ListViewItem()
                 {
                     Text = anime.Title,
