@@ -104,25 +104,25 @@ public class Main : Form
     private async Task UpdateUser()
     {
         // _user is set even to null, so the link handler sees no user after a failed fetch.
-        User? user = _user = await BackendComms.GetUser(_auth?.Username);
+        _user = await BackendComms.GetUser(_auth?.Username);
         if (_user == null)
         {
             ShowError("Fehler beim User abrufen");
             return;
         }
 
-        tabUser.Text = user.Username;
-        userLabel.Text = user.Username;
+        tabUser.Text = _user.Username;
+        userLabel.Text = _user.Username;
         userLabel.Visible = true;
-        userLinkLabel.Text = user.Url;
+        userLinkLabel.Text = _user.Url;
         userLinkLabel.Visible = true;
-        userLabelInfo.Text = StringAssemble.UserInfo(user);
+        userLabelInfo.Text = StringAssemble.UserInfo(_user);
         userLabelInfo.Visible = true;
-        userLabelInfoData.Text = StringAssemble.UserData(user);
+        userLabelInfoData.Text = StringAssemble.UserData(_user);
         userLabelInfoData.Visible = true;
-        if (!string.IsNullOrWhiteSpace(user.ImageUrl))
+        if (!string.IsNullOrWhiteSpace(_user.ImageUrl))
         {
-            userImage.LoadAsync(user.ImageUrl!);
+            userImage.LoadAsync(_user.ImageUrl!);
         }
     }
 
